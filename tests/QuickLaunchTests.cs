@@ -22,9 +22,9 @@ namespace TrueSuite.Tests
 
         public QuickLaunchTests()
         {
-            Script("firefox", "echo \"$@\" > " + Output("firefox.args"));
+            Script("firefox.exe", "echo \"$@\" > " + Output("firefox.args"));
             Script("program", "echo started > " + Output("program.ran"));
-            Registry.SetValue(HttpCommand, "", "\"" + Output("firefox") + "\" -url \"%1\"");
+            Registry.SetValue(HttpCommand, "", "\"" + Output("firefox.exe") + "\" -url \"%1\"");
         }
 
         public void Dispose()
