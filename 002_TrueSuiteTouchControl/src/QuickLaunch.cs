@@ -191,7 +191,7 @@ namespace TrueSuite.TouchControl
                         }
                         else
                         {
-                            bRet = true;
+                            bRet = false;
                         }
                     }
                 }
@@ -506,8 +506,8 @@ namespace TrueSuite.TouchControl
                                     {
                                         m_Logger.Error("handle IE was disabled scenario");
                                     }
-                                    // Any failure in this fallback is swallowed without logging,
-                                    // and the local programs are still started afterwards.
+                                    // Any failure in this fallback is logged, and the local
+                                    // programs are still started afterwards.
                                     try
                                     {
                                         string strKey = null;
@@ -577,8 +577,13 @@ namespace TrueSuite.TouchControl
                                             System.Diagnostics.Process.Start(strFirefoxPath, "-new-window " + strParameter);
                                         }
                                     }
-                                    catch
-                                    { }
+                                    catch (System.Exception ex)
+                                    {
+                                        if (m_Logger != null)
+                                        {
+                                            m_Logger.Error("Exception Occured in Firefox fallback: " + ex.Message);
+                                        }
+                                    }
                                 }
                             }
 
@@ -603,6 +608,7 @@ namespace TrueSuite.TouchControl
                                         // documents as well as executables can be launched.
                                         psRet.StartInfo = new ProcessStartInfo(data.QLIconLaunchPath);
                                         psRet.Start();
+                                        psRet.Dispose();
                                     }
                                 }
                             }

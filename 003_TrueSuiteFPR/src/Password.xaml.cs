@@ -26,8 +26,8 @@ namespace TrueSuite.FPR
         /// </summary>
         public event PasswordStatus m_status;
         /// <summary>
-        /// Set only after a successful check or creation. The close handler reads it so it does not
-        /// report failure a second time.
+        /// Set after a successful check or creation, or after Cancel has reported failure. The close
+        /// handler reads it so it does not report a second time.
         /// </summary>
         bool m_bOk;
         /// <summary>
@@ -130,8 +130,8 @@ namespace TrueSuite.FPR
                 LayoutRoot.Resources.Clear();
                 this.Resources.Clear();
 
-                // Closing any way other than a success (title-bar X, Alt+F4) reports failure here.
-                // Cancel has already reported it once, so its subscriber gets it twice.
+                // Closing any way other than a success or Cancel (title-bar X, Alt+F4) reports
+                // failure here.
                 if (!m_bOk)
                 {
                     m_status(false, "");
@@ -300,6 +300,7 @@ namespace TrueSuite.FPR
         private void btnCancel_Click(object sender, EventArgs e)
         {
             m_status(false, "");
+            m_bOk = true;
             this.Close();
         }
 

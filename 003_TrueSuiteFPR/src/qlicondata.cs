@@ -201,6 +201,8 @@ namespace TrueSuite.FPR
                     System.Drawing.Bitmap bitmap = icContacts.ToBitmap();
                     System.IO.MemoryStream ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    bitmap.Dispose();
+                    icContacts.Dispose();
 
                     bmp = new BitmapImage();
                     bmp.BeginInit();
