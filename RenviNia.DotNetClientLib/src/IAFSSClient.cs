@@ -284,7 +284,7 @@ namespace RenviNia.DotNetClientLib {
 			// the native caller.
 			if (_callbackDelegate == null) { return 0; }
 
-			dotNetEvent = Module1.ConvertEvent(sourceEvent);
+			dotNetEvent = NativeConverter.ConvertEvent(sourceEvent);
 
 			// If ConvertEvent yields null, the callback is skipped and 0 is returned. Otherwise
 			// the callback's own result is cast and handed back to the native side unchanged.

@@ -24,35 +24,35 @@ namespace RenviNia.DotNetClientLib {
 		}
 
 		public unsafe AT_RESULT ReqFingerEnrollment(eFingerIndex eWhichFinger, byte[] userID, AFSSPayloadList payloadList, AFSSSensorList sensorList, [MarshalAs(UnmanagedType.U1)] bool bRoaming, uint priority) {
-			return (AT_RESULT)_clientObject->ReqFingerEnrollment((uint)eWhichFinger, userID, Module1.ConvertPayloadList(payloadList), Module1.ConvertSensorList(sensorList), bRoaming, priority);
+			return (AT_RESULT)_clientObject->ReqFingerEnrollment((uint)eWhichFinger, userID, NativeConverter.ConvertPayloadList(payloadList), NativeConverter.ConvertSensorList(sensorList), bRoaming, priority);
 		}
 
 		public unsafe AT_RESULT ReqSelfStoreFingerEnrollment(eFingerIndex eWhichFinger, byte[] userID, out AFSSTemplate afssTemplate, AFSSPayloadList payloadList, AFSSSensorList sensorList, [MarshalAs(UnmanagedType.U1)] bool bStoreBoth, [MarshalAs(UnmanagedType.U1)] bool bRoaming, uint priority) {
 			AFSSClientLib.AFSSTemplate nativeTemplate;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqSelfStoreFingerEnrollment((uint)eWhichFinger, userID, out nativeTemplate, Module1.ConvertPayloadList(payloadList), Module1.ConvertSensorList(sensorList), bStoreBoth, bRoaming, priority);
-			afssTemplate = Module1.ConvertTemplate(nativeTemplate);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqSelfStoreFingerEnrollment((uint)eWhichFinger, userID, out nativeTemplate, NativeConverter.ConvertPayloadList(payloadList), NativeConverter.ConvertSensorList(sensorList), bStoreBoth, bRoaming, priority);
+			afssTemplate = NativeConverter.ConvertTemplate(nativeTemplate);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqPayloadFromAuthentication(out AFSSPayload payload, out AFSSUserInfo userInfo, AFSSTemplateList templateList, byte[] userID, AFSSSensorList sensorList, [MarshalAs(UnmanagedType.U1)] bool bListOnly, [MarshalAs(UnmanagedType.U1)] bool bRoamTemplates, uint priority) {
 			AFSSClientLib.AFSSPayload nativePayload;
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadFromAuthentication(out nativePayload, out nativeUserInfo, Module1.ConvertTemplateList(templateList), userID, Module1.ConvertSensorList(sensorList), bListOnly, bRoamTemplates, priority);
-			payload = Module1.ConvertPayload(nativePayload);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadFromAuthentication(out nativePayload, out nativeUserInfo, NativeConverter.ConvertTemplateList(templateList), userID, NativeConverter.ConvertSensorList(sensorList), bListOnly, bRoamTemplates, priority);
+			payload = NativeConverter.ConvertPayload(nativePayload);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqPayloadFromCache(out AFSSPayload payload, AFSSUserInfo userInfo, AFSSSensorList sensorList, uint priority) {
 			AFSSClientLib.AFSSPayload nativePayload;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadFromCache(out nativePayload, Module1.ConvertUserInfo(userInfo), Module1.ConvertSensorList(sensorList), priority);
-			payload = Module1.ConvertPayload(nativePayload);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadFromCache(out nativePayload, NativeConverter.ConvertUserInfo(userInfo), NativeConverter.ConvertSensorList(sensorList), priority);
+			payload = NativeConverter.ConvertPayload(nativePayload);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT RequestImage(out AFSSSensorImage bitmap, ImageType imageType, AFSSSensorList sensorList, byte[] encryptionKey, uint priority) {
 			byte[] image;
-			AFSSClientLib.AT_RESULT result = _clientObject->RequestImage(out image, (uint)imageType, Module1.ConvertSensorList(sensorList), encryptionKey, priority);
+			AFSSClientLib.AT_RESULT result = _clientObject->RequestImage(out image, (uint)imageType, NativeConverter.ConvertSensorList(sensorList), encryptionKey, priority);
 			bitmap = image == null ? null : new AFSSSensorImage { Type = imageType, Data = image };
 			return (AT_RESULT)result;
 		}
@@ -60,76 +60,76 @@ namespace RenviNia.DotNetClientLib {
 		public unsafe AT_RESULT ReqIdentifyUser(out AFSSUserInfo userInfo, out AFSSTemplateList templateList, [MarshalAs(UnmanagedType.U1)] bool bListOnly, byte[] userID, AFSSSensorList sensorList, uint priority) {
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqIdentifyUser(out nativeUserInfo, out nativeTemplates, bListOnly, userID, Module1.ConvertSensorList(sensorList), priority);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqIdentifyUser(out nativeUserInfo, out nativeTemplates, bListOnly, userID, NativeConverter.ConvertSensorList(sensorList), priority);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT InitializeSecurity(string ownerPassPhrase, string primarySensorSN, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->InitializeSecurity(ownerPassPhrase, primarySensorSN, Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->InitializeSecurity(ownerPassPhrase, primarySensorSN, NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT SetBiometricConfiguration(AFSSBiometricConfiguration biometricConfiguration, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->SetBiometricConfiguration(biometricConfiguration.SecurityLevel, Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->SetBiometricConfiguration(biometricConfiguration.SecurityLevel, NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT ReqTemplateDeleteWithAuthentication(eFingerIndex eWhichFinger, byte[] userID, out AFSSUserInfo userInfo) {
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
 			AFSSClientLib.AT_RESULT result = _clientObject->ReqTemplateDeleteWithAuthentication((uint)eWhichFinger, userID, out nativeUserInfo);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqTemplateInsertWithAuthentication(ref AFSSTemplateList templateList, out AFSSUserInfo userInfo) {
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
-			AFSSClientLib.AFSSTemplate[] nativeTemplates = Module1.ConvertTemplateList(templateList);
+			AFSSClientLib.AFSSTemplate[] nativeTemplates = NativeConverter.ConvertTemplateList(templateList);
 			AFSSClientLib.AT_RESULT result = _clientObject->ReqTemplateInsertWithAuthentication(ref nativeTemplates, out nativeUserInfo);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqTemplateBackupMigrating(string rcOwnerPassPhrase, string rcBackupPassPhrase, string rcSensorSN, out byte[] rBackupData, byte[] pUserID, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->ReqTemplateBackupMigrating(rcOwnerPassPhrase, rcBackupPassPhrase, rcSensorSN, out rBackupData, pUserID, Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->ReqTemplateBackupMigrating(rcOwnerPassPhrase, rcBackupPassPhrase, rcSensorSN, out rBackupData, pUserID, NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT ReqTemplateRestoreMigrating(string rcOwnerPassPhrase, string rcBackupPassPhrase, string rcSensorSN, byte[] rBackupData, out AFSSTemplateList rTemplateList, AFSSSensorList sensorList) {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqTemplateRestoreMigrating(rcOwnerPassPhrase, rcBackupPassPhrase, rcSensorSN, rBackupData, out nativeTemplates, Module1.ConvertSensorList(sensorList));
-			rTemplateList = Module1.ConvertTemplateList(nativeTemplates);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqTemplateRestoreMigrating(rcOwnerPassPhrase, rcBackupPassPhrase, rcSensorSN, rBackupData, out nativeTemplates, NativeConverter.ConvertSensorList(sensorList));
+			rTemplateList = NativeConverter.ConvertTemplateList(nativeTemplates);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqFullPayloadListWithAuthentication(out AFSSPayloadList payloadList, out AFSSUserInfo userInfo, AFSSTemplateList templateList, byte[] userID, AFSSSensorList sensorList, [MarshalAs(UnmanagedType.U1)] bool bListOnly, [MarshalAs(UnmanagedType.U1)] bool bRoamTemplates, uint priority) {
 			AFSSClientLib.AFSSPayload[] nativePayloads;
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqFullPayloadListWithAuthentication(out nativePayloads, out nativeUserInfo, Module1.ConvertTemplateList(templateList), userID, Module1.ConvertSensorList(sensorList), bListOnly, bRoamTemplates, priority);
-			payloadList = Module1.ConvertPayloadList(nativePayloads);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqFullPayloadListWithAuthentication(out nativePayloads, out nativeUserInfo, NativeConverter.ConvertTemplateList(templateList), userID, NativeConverter.ConvertSensorList(sensorList), bListOnly, bRoamTemplates, priority);
+			payloadList = NativeConverter.ConvertPayloadList(nativePayloads);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqFullPayloadListWithPassPhrase(string ownerPassPhrase, byte[] userID, out AFSSPayloadList payloadList, AFSSSensorList sensorList) {
 			AFSSClientLib.AFSSPayload[] nativePayloads;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqFullPayloadListWithPassPhrase(ownerPassPhrase, userID, out nativePayloads, Module1.ConvertSensorList(sensorList));
-			payloadList = Module1.ConvertPayloadList(nativePayloads);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqFullPayloadListWithPassPhrase(ownerPassPhrase, userID, out nativePayloads, NativeConverter.ConvertSensorList(sensorList));
+			payloadList = NativeConverter.ConvertPayloadList(nativePayloads);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqPayloadUpdateWithAuthentication(AFSSPayloadList payloadList, out AFSSTemplateList templateList, out AFSSUserInfo userInfo) {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadUpdateWithAuthentication(Module1.ConvertPayloadList(payloadList), out nativeTemplates, out nativeUserInfo);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadUpdateWithAuthentication(NativeConverter.ConvertPayloadList(payloadList), out nativeTemplates, out nativeUserInfo);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqPayloadUpdateWithPassPhrase(string ownerPassPhrase, byte[] userID, AFSSPayloadList payloadList, out AFSSTemplateList templateList) {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
-			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadUpdateWithPassPhrase(ownerPassPhrase, userID, Module1.ConvertPayloadList(payloadList), out nativeTemplates);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
+			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadUpdateWithPassPhrase(ownerPassPhrase, userID, NativeConverter.ConvertPayloadList(payloadList), out nativeTemplates);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
 			return (AT_RESULT)result;
 		}
 
@@ -137,34 +137,34 @@ namespace RenviNia.DotNetClientLib {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
 			AFSSClientLib.AFSSUserInfo nativeUserInfo;
 			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadDeleteWithAuthentication(payloadIDArray, userID, out nativeTemplates, out nativeUserInfo);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
-			userInfo = Module1.ConvertUserInfo(nativeUserInfo);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
+			userInfo = NativeConverter.ConvertUserInfo(nativeUserInfo);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT ReqPayloadDeleteWithPassPhrase(string ownerPassPhrase, byte[] userID, byte[] clientIDList, out AFSSTemplateList templateList) {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
 			AFSSClientLib.AT_RESULT result = _clientObject->ReqPayloadDeleteWithPassPhrase(ownerPassPhrase, userID, clientIDList, out nativeTemplates);
-			templateList = Module1.ConvertTemplateList(nativeTemplates);
+			templateList = NativeConverter.ConvertTemplateList(nativeTemplates);
 			return (AT_RESULT)result;
 		}
 
 		public unsafe AT_RESULT GetPayloadSize(byte[] userID, byte ucClientID, out ushort ruwPayloadSize, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->GetPayloadSize(userID, ucClientID, out ruwPayloadSize, Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->GetPayloadSize(userID, ucClientID, out ruwPayloadSize, NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT GetTotalPayloadSpaceRemaining(byte[] userID, out ushort ruwPayloadSize, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->GetTotalPayloadSpaceRemaining(userID, out ruwPayloadSize, Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->GetTotalPayloadSpaceRemaining(userID, out ruwPayloadSize, NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT ReqBatchUpdateWithAuthentication(byte[] userID, AFSSPayloadList payloadList, AFSSFingerIndexList fingerIndexList, AFSSSensorList sensorList) {
-			return (AT_RESULT)_clientObject->ReqBatchUpdateWithAuthentication(userID, Module1.ConvertPayloadList(payloadList), Module1.ConvertFingerIndexList(fingerIndexList), Module1.ConvertSensorList(sensorList));
+			return (AT_RESULT)_clientObject->ReqBatchUpdateWithAuthentication(userID, NativeConverter.ConvertPayloadList(payloadList), NativeConverter.ConvertFingerIndexList(fingerIndexList), NativeConverter.ConvertSensorList(sensorList));
 		}
 
 		public unsafe AT_RESULT GetSensorTemplates(out AFSSTemplateList sensorTemplates, byte[] poUserID, AFSSSensorList sensorList) {
 			AFSSClientLib.AFSSTemplate[] nativeTemplates;
-			AFSSClientLib.AT_RESULT result = _clientObject->GetSensorTemplates(out nativeTemplates, poUserID, Module1.ConvertSensorList(sensorList));
-			sensorTemplates = Module1.ConvertTemplateList(nativeTemplates);
+			AFSSClientLib.AT_RESULT result = _clientObject->GetSensorTemplates(out nativeTemplates, poUserID, NativeConverter.ConvertSensorList(sensorList));
+			sensorTemplates = NativeConverter.ConvertTemplateList(nativeTemplates);
 			return (AT_RESULT)result;
 		}
 

@@ -4,7 +4,7 @@ namespace RenviNia.DotNetClientLib {
 	/// <summary>
 	/// Conversions between this library's objects and the native client's. Null converts to null.
 	/// </summary>
-	internal static class Module1 {
+	internal static class NativeConverter {
 		/// <summary>
 		/// Null for an event type this library does not know.
 		/// </summary>
