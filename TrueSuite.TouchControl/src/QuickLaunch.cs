@@ -91,11 +91,11 @@ namespace TrueSuite.TouchControl
                         iIndex = strIEVersion.IndexOf('.');
                         if ((iIndex != 0) && (iIndex <= strIEVersion.Length - 1))
                         {
-                            string strOSMajorVersion = strIEVersion.Substring(0, iIndex);
+                            string strIEMajorVersion = strIEVersion.Substring(0, iIndex);
                             // The major version is the text before the first dot. For example,
                             // "8.0.6001" gives 8, which is above 6, so the result is true;
                             // "6.0.2900" gives 6, so the result is false.
-                            if (Convert.ToInt32(strOSMajorVersion) > 6)
+                            if (Convert.ToInt32(strIEMajorVersion) > 6)
                             {
                                 if (m_Logger != null)
                                 {
@@ -175,8 +175,8 @@ namespace TrueSuite.TouchControl
                         iIndex = strIEVersion.IndexOf('.');
                         if ((iIndex != 0) && (iIndex <= strIEVersion.Length - 1))
                         {
-                            string strOSMajorVersion = strIEVersion.Substring(0, iIndex);
-                            if (Convert.ToInt32(strOSMajorVersion) == 7)
+                            string strIEMajorVersion = strIEVersion.Substring(0, iIndex);
+                            if (Convert.ToInt32(strIEMajorVersion) == 7)
                             {
                                 if (m_Logger != null)
                                 {
@@ -320,15 +320,15 @@ namespace TrueSuite.TouchControl
                                     else if (strBrowserName.ToLower().Contains("firefox"))  //firefox
                                     {
                                         bIsFirefox = true;
-                                        string strB = cRegService.GetValue((int)eRegistryKey.RegistryClassesRoot, "http\\shell\\open\\command", "");
+                                        string strCommand = cRegService.GetValue((int)eRegistryKey.RegistryClassesRoot, "http\\shell\\open\\command", "");
                                         // The HKCR open command normally starts with the quoted
                                         // executable. Splitting on '"' then gives an empty [0] and
                                         // the exe path in [1]; for example "\"C:\\p\\firefox.exe\"
                                         // -url \"%1\"" gives "C:\\p\\firefox.exe". If the command
                                         // is unquoted there is no [1], and the outer catch ends
                                         // the whole launch.
-                                        string[] strFFPath = strB.Split('"');
-                                        strFirefoxPath = strFFPath[1];
+                                        string[] strCommandParts = strCommand.Split('"');
+                                        strFirefoxPath = strCommandParts[1];
                                     }
                                     else
                                     {
@@ -415,7 +415,7 @@ namespace TrueSuite.TouchControl
                                             // current window. 2048 is the IE BrowserNavConstants
                                             // value navOpenInNewTab.
                                             object flags = 0;
-                                            object flags1 = 2048;
+                                            object flagsNewTab = 2048;
                                             // The first URL loads into the window just created.
                                             // Every later URL opens in a new tab of that same
                                             // window, so a list of three sites gives one window
@@ -429,7 +429,7 @@ namespace TrueSuite.TouchControl
                                                     m_Logger.Trace("bef Launch: " + data.QLIconLaunchPath);
                                                 }
                                                 if (bInit == true)
-                                                    ie.Navigate(data.QLIconLaunchPath, ref flags1, ref flags, ref flags, ref flags);
+                                                    ie.Navigate(data.QLIconLaunchPath, ref flagsNewTab, ref flags, ref flags, ref flags);
                                                 else
                                                 {
                                                     ie.Navigate(data.QLIconLaunchPath, ref flags, ref flags, ref flags, ref flags);
@@ -657,12 +657,12 @@ namespace TrueSuite.TouchControl
 
             try
             {
-                CEnrollmentDatastore obj = CEnrollmentDatastore.GetInstance();
+                CEnrollmentDatastore cEnrolledDatastore = CEnrollmentDatastore.GetInstance();
 
                 // The flag is read for the account running this process (Environment.UserName and
                 // UserDomainName), not for the user passed to StartQuickLaunch. Any exception
                 // leaves the result false.
-                obj.GetQLFlag(System.Environment.UserName, System.Environment.UserDomainName, out bIsQLEnable);
+                cEnrolledDatastore.GetQLFlag(System.Environment.UserName, System.Environment.UserDomainName, out bIsQLEnable);
 
                 if (bIsQLEnable == true)
                 {
