@@ -99,8 +99,8 @@ namespace TrueSuite.FPR
 
                 String strUserName = "";
                 String strDomainName = "";
-                CLoginUserUtilities utils2 = new CLoginUserUtilities();
-                utils2.GetSessionUser(ref strUserName, ref strDomainName);
+                CLoginUserUtilities utils = new CLoginUserUtilities();
+                utils.GetSessionUser(ref strUserName, ref strDomainName);
 
                 String Theme = TrueSuite.EDS.CEnrollmentDatastore.GetInstance().GetTheme(strUserName, strDomainName);
 
@@ -223,18 +223,18 @@ namespace TrueSuite.FPR
             enmPasswordVerificationCode nRetVal;
 
             nRetVal = enmPasswordVerificationCode.GenericFailure;
-            CLoginUserUtilities utils2 = new CLoginUserUtilities();
+            CLoginUserUtilities utils = new CLoginUserUtilities();
 
             String strUserName = "";
             String strDomainName = "";
-            utils2.GetSessionUser(ref strUserName, ref strDomainName);
+            utils.GetSessionUser(ref strUserName, ref strDomainName);
 
             if (m_objLogger != null)
                 m_objLogger.Trace("Entering IsEmptyPassword()");
 
             // Comparison ignores case. A session domain equal to the machine name means a local
             // account.
-            if (utils2.GetMachineName().ToUpper().Equals(strDomainName.ToUpper()))
+            if (utils.GetMachineName().ToUpper().Equals(strDomainName.ToUpper()))
             {
                 if (m_objLogger != null)
                 {
@@ -242,7 +242,7 @@ namespace TrueSuite.FPR
                     m_objLogger.Trace("Before VerifyLocalWinUserPassword");
                 }
 
-                nRetVal = utils2.VerifyLocalWinUserPassword(strUserName, string.Empty);
+                nRetVal = utils.VerifyLocalWinUserPassword(strUserName, string.Empty);
 
                 if (m_objLogger != null)
                     m_objLogger.Trace("After VerifyLocalWinUserPassword");
@@ -261,16 +261,16 @@ namespace TrueSuite.FPR
             enmPasswordVerificationCode nRetVal;
 
             nRetVal = enmPasswordVerificationCode.GenericFailure;
-            CLoginUserUtilities utils2 = new CLoginUserUtilities();
+            CLoginUserUtilities utils = new CLoginUserUtilities();
 
             String strUserName = "";
             String strDomainName = "";
-            utils2.GetSessionUser(ref strUserName, ref strDomainName);
+            utils.GetSessionUser(ref strUserName, ref strDomainName);
 
             if (m_objLogger != null)
                 m_objLogger.Trace("Entering IsPasswordIncorrect()");
 
-            if (utils2.GetMachineName().ToUpper().Equals(strDomainName.ToUpper()))
+            if (utils.GetMachineName().ToUpper().Equals(strDomainName.ToUpper()))
             {
                 //If Login user has entered a machine name as a domain name, handle as local user
                 if (m_objLogger != null)
@@ -279,7 +279,7 @@ namespace TrueSuite.FPR
                     m_objLogger.Trace("Before VerifyLocalWinUserPassword");
                 }
 
-                nRetVal = utils2.VerifyLocalWinUserPassword(strUserName, txtPassword.Password);
+                nRetVal = utils.VerifyLocalWinUserPassword(strUserName, txtPassword.Password);
                 if (m_objLogger != null)
                     m_objLogger.Trace("After VerifyLocalWinUserPassword");
             }
@@ -290,7 +290,7 @@ namespace TrueSuite.FPR
                     m_objLogger.Trace("CASE 2: CASE 2: DOMAIN AUTHENTICATION; Domain Name is Different from machine Name; Trying to Authenticate");
                     m_objLogger.Trace("Before VerifyDomainUserPassword");
                 }
-                nRetVal = utils2.VerifyDomainUserPassword(strUserName, txtPassword.Password, strDomainName);
+                nRetVal = utils.VerifyDomainUserPassword(strUserName, txtPassword.Password, strDomainName);
                 if (m_objLogger != null)
                     m_objLogger.Trace("After VerifyDomainUserPassword");
             }
@@ -307,11 +307,11 @@ namespace TrueSuite.FPR
         private void CreateWindowsPassword()
         {
             int retVal = 0;
-            CLoginUserUtilities utils2 = new CLoginUserUtilities();
+            CLoginUserUtilities utils = new CLoginUserUtilities();
 
             // Changes the password from empty to the new one. The return is a Win32/NetAPI status
             // code, and codes not listed below show a generic error.
-            retVal = utils2.ChangeLocalWindowsUserPassword(string.Empty, txtPassword.Password);
+            retVal = utils.ChangeLocalWindowsUserPassword(string.Empty, txtPassword.Password);
 
             switch (retVal)
             {

@@ -61,8 +61,8 @@ namespace TrueSuite.FPR
                 m_objLogger = null;
             }
 
-            CLoginUserUtilities utils2 = new CLoginUserUtilities();
-            utils2.GetSessionUser(ref m_strUserName, ref m_strDomainName);
+            CLoginUserUtilities utils = new CLoginUserUtilities();
+            utils.GetSessionUser(ref m_strUserName, ref m_strDomainName);
         }
 
         public List<QLImageForDG> GetWebsiteQLIconData()
@@ -189,20 +189,20 @@ namespace TrueSuite.FPR
                 if (m_objLogger != null)
                     m_objLogger.Trace("Enter ExtractBitmapFromIcon()");
 
-                Icon icContacts = null;
+                Icon icApplication = null;
 
                 if (System.IO.File.Exists(strAppPath) == true)
                 {
                     if (m_objLogger != null)
                         m_objLogger.Trace("Application File Exists");
 
-                    icContacts = Icon.ExtractAssociatedIcon(strAppPath);
+                    icApplication = Icon.ExtractAssociatedIcon(strAppPath);
 
-                    System.Drawing.Bitmap bitmap = icContacts.ToBitmap();
+                    System.Drawing.Bitmap bitmap = icApplication.ToBitmap();
                     System.IO.MemoryStream ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                     bitmap.Dispose();
-                    icContacts.Dispose();
+                    icApplication.Dispose();
 
                     bmp = new BitmapImage();
                     bmp.BeginInit();
@@ -224,7 +224,7 @@ namespace TrueSuite.FPR
                     m_objLogger.Trace("Exiting ExtractBitmapFromIcon()");
             }
 
-            return bmp as BitmapImage;
+            return bmp;
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace TrueSuite.FPR
                     m_objLogger.Trace("Exiting ExtractBitmapFromQLImage()");
             }
 
-            return bmp as BitmapImage;
+            return bmp;
         }
     }
 
